@@ -1,0 +1,11 @@
+namespace JaldeMex.SmartTemplate.Installation
+{
+    public enum ArchiveItemType
+    {
+        None,
+        Module,
+        Plugin,
+        Common
+    }
+
+}

@@ -1,0 +1,9 @@
+namespace JaldeMex.SmartTemplate.Installation
+{
+    public class ImportResult
+    {
+        public ImportResult()
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace JaldeMex.SmartTemplate.Installation.FileRepository
+{
+    public enum FileTypes
+    {
+        None,
+        Module,
+        Plugin,
+        Common
+    }
+}

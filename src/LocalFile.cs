@@ -1,0 +1,9 @@
+namespace JaldeMex.SmartTemplate.Installation
+{
+	using FileRepository;
+
+	internal interface ILocalFileReference
+	{
+		string FilePath { get; }
+	}
+}
