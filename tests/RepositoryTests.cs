@@ -42,7 +42,7 @@ namespace JaldeMex.SmartTemplate.Installation.Tests
                 InstallationFascade.InstallObjects(sourceFiles[0], repository);
 
                 Assert.True(action.AllFilesAreEqual(sourceFiles, source, installed));
-                File.WriteAllText(Path.Combine(installed, "lang", "de.xml"), "<Texts/>".Replace('T', 't'));
+                File.WriteAllText(Path.Combine(installed, "lang", "de.xml"), "<texts/>");
                 Assert.False(action.AllFilesAreEqual(sourceFiles, source, installed));
                 File.Delete(Path.Combine(installed, "lang", "de.xml"));
                 Assert.False(action.AllFilesAreEqual(sourceFiles, source, installed));
