@@ -37,7 +37,7 @@ namespace JaldeMex.SmartTemplate.Installation.FileRepository
                 throw new ArgumentNullException(nameof(objectIdString));
             }
 
-            var regex = new Regex(@"^\s*(?<Title>\S+)\s*,\s*(?<Version>\S+)\s*\((?<Vendor>\S+)\)\s*\[(?<FileType>\S+)\]\s*$");
+            var regex = new Regex(@"^\s*(?<Title>.+?)\s*,\s*(?<Version>\S+)\s*\((?<Vendor>.+)\)\s*\[(?<FileType>\S+)\]\s*$");
             var parse = regex.Match(objectIdString);
             if(parse.Success)
             {

@@ -142,6 +142,8 @@ namespace JaldeMex.SmartTemplate.Installation.Tests
                 Assert.True(FileObjectIdentification.TryParseId(identification.ToString(), out var parsed));
                 Assert.Equal(identification.ToString(), parsed.ToString());
                 Assert.False(FileObjectIdentification.TryParseId("Motor 3.1.0.0 Acme", out parsed));
+                Assert.True(FileObjectIdentification.TryParseId(new FileObjectIdentification(FileTypes.Module, "Acme Corp", "Conveyor belt", "1.0.0").ToString(), out parsed));
+                Assert.Equal("Conveyor belt, 1.0.0 (Acme Corp) [Module]", parsed.ToString());
             }
         }
     }

@@ -65,11 +65,13 @@ namespace JaldeMex.SmartTemplate.Installation.Tests
                 var package = WritePackage(temp.Path);
                 var skipping = Path.Combine(temp.Path, "skipping");
                 var stopping = Path.Combine(temp.Path, "stopping");
+                var reports = new List<InstallReporter>();
 
-                InstallationFascade.InstallObjects(package, skipping, d => d.FileType != FileTypes.Plugin);
+                InstallationFascade.InstallObjects(package, skipping, d => d.FileType != FileTypes.Plugin, r => { reports.Add(r); return false; });
                 InstallationFascade.InstallObjects(package, stopping, null, r => true);
 
                 Assert.Equal(new[] { "Common", "Modules" }, Directory.GetDirectories(skipping).Select(Path.GetFileName).OrderBy(n => n));
+                Assert.Equal(new[] { "Conveyor", "Tools" }, reports.Select(r => r.Description?.Identification.Title));
                 Assert.Equal(new[] { "Modules" }, Directory.GetDirectories(stopping).Select(Path.GetFileName));
             }
         }

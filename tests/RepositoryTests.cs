@@ -42,6 +42,8 @@ namespace JaldeMex.SmartTemplate.Installation.Tests
                 InstallationFascade.InstallObjects(sourceFiles[0], repository);
 
                 Assert.True(action.AllFilesAreEqual(sourceFiles, source, installed));
+                Assert.True(action.AllFilesAreEqual(sourceFiles, source + Path.DirectorySeparatorChar, installed));
+                Assert.Equal("Conveyor.module", FileSystem.GetRelativePath("", "Conveyor.module"));
                 File.WriteAllText(Path.Combine(installed, "lang", "de.xml"), "<texts/>");
                 Assert.False(action.AllFilesAreEqual(sourceFiles, source, installed));
                 File.Delete(Path.Combine(installed, "lang", "de.xml"));

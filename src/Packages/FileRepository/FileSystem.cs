@@ -183,8 +183,8 @@ namespace JaldeMex.SmartTemplate.Installation.FileRepository
                 throw new ArgumentNullException(nameof(path));
             }
 
-            var rootDirectoryPath = Path.GetFullPath(rootDirectory);
-            return Path.GetFullPath(path).Substring(rootDirectoryPath.Length + 1);
+            var rootDirectoryPath = Path.GetFullPath(string.IsNullOrEmpty(rootDirectory) ? "." : rootDirectory).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+            return Path.GetFullPath(path).Substring(rootDirectoryPath.Length).TrimStart(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
         }
 
         public static void TryRemoveParentFoldersIfEmpty(string sourceDirectory, int parentLevels)

@@ -118,7 +118,7 @@ namespace JaldeMex.SmartTemplate.Installation
             {
                 var description = InstallObject(sourceFilename, destinationLocationRootDirectory);
 
-                cancel = this.afterInstalled != null && afterInstalled(new InstallReporter(sourceFilename, description));
+                cancel = description != null && this.afterInstalled != null && afterInstalled(new InstallReporter(sourceFilename, description));
                 return description;
             }
             catch (Exception exception)
