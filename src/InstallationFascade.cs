@@ -25,9 +25,9 @@ namespace JaldeMex.SmartTemplate.Installation
 
         public static IEnumerable<RepositoryFileDescription> InstallObjects(string sourceFilename, string destinationLocationRootDirectory, Func<RepositoryFileDescription, bool> beforeInstall = null, Func<InstallReporter, bool> afterInstalled = null)
         {
-            var sender = new ObjectInstaller(sourceFilename, destinationLocationRootDirectory, beforeInstall, afterInstalled);
-            sender.Execute();
-            return sender.Results;
+            var installer = new ObjectInstaller(sourceFilename, destinationLocationRootDirectory, beforeInstall, afterInstalled);
+            installer.Execute();
+            return installer.Results;
         }
 
         public static void UninstallObject(UninstallArguments arguments)

@@ -52,8 +52,8 @@ namespace JaldeMex.SmartTemplate.Installation
             var rootDirectory = FileSystemRepository.GetInstallationDirectory(argument);
             var sourceFilenames = Directory.GetFiles(rootDirectory, "*.*", SearchOption.AllDirectories);
             var destinationFilenames = sourceFilenames.Select(f => FileSystem.GetRelativePath(rootDirectory, f)).ToArray();
-            var archiveObjectIdentificator = new ArchiveItem(ArchiveItem.ConvertToArchiveItemType(argument.FileType), argument.Name, argument.Vendor, argument.Title, argument.Version);
-            var destinationPath = Path.Combine(tempDirectoryPath, archiveObjectIdentificator.ItemId.Replace("/", "\\"));
+            var archiveItem = new ArchiveItem(ArchiveItem.ConvertToArchiveItemType(argument.FileType), argument.Name, argument.Vendor, argument.Title, argument.Version);
+            var destinationPath = Path.Combine(tempDirectoryPath, archiveItem.ItemId.Replace("/", "\\"));
 
             FileSystem.CreateDirectoryIfNotExisting(Path.GetDirectoryName(destinationPath));
 

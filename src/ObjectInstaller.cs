@@ -74,7 +74,7 @@ namespace JaldeMex.SmartTemplate.Installation
                 {
                     bool cancel;
 
-                    results.AddRange(InstallZipObjects(destinationLocationRootDirectory, extractedFile, out cancel));
+                    results.AddRange(InstallExtractedFile(destinationLocationRootDirectory, extractedFile, out cancel));
                     if (cancel)
                     {
                         break;
@@ -85,7 +85,7 @@ namespace JaldeMex.SmartTemplate.Installation
             return results;
         }
 
-        private ICollection<RepositoryFileDescription> InstallZipObjects(string destinationLocationRootDirectory, string extractedFile, out bool cancel)
+        private ICollection<RepositoryFileDescription> InstallExtractedFile(string destinationLocationRootDirectory, string extractedFile, out bool cancel)
         {
             if (extractedFile == null)
             {

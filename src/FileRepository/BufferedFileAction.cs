@@ -73,14 +73,14 @@ namespace JaldeMex.SmartTemplate.Installation.FileRepository
                     return null;
                 }
 
-                using (var destinationChangeStream = AuthFile.Create(fullFilePath))
+                using (var destinationStream = AuthFile.Create(fullFilePath))
                 {
-                    if (destinationChangeStream != null)
+                    if (destinationStream != null)
                     {
                         int size;
                         while ((size = zipStream.Read(buffer, 0, buffer.Length)) > 0)
                         {
-                            destinationChangeStream.Write(buffer, 0, size);
+                            destinationStream.Write(buffer, 0, size);
                         }
                         return fullFilePath;
                     }

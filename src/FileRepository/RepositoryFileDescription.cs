@@ -5,14 +5,14 @@ namespace JaldeMex.SmartTemplate.Installation.FileRepository
     [Serializable]
     public abstract class RepositoryFileDescription
     {
-        public RepositoryFileDescription(string filenNme)
+        public RepositoryFileDescription(string fileName)
         {
-            if (string.IsNullOrWhiteSpace(filenNme))
+            if (string.IsNullOrWhiteSpace(fileName))
             {
-                throw new ArgumentException("message", nameof(filenNme));
+                throw new ArgumentException("message", nameof(fileName));
             }
 
-            this.FileName = filenNme;
+            this.FileName = fileName;
             this.FileType = FileRepository.FileType.Parse(FileName);
         }
 

@@ -41,7 +41,7 @@ namespace JaldeMex.SmartTemplate.Installation.Plugin
                                               };
             }
 
-            public static AssemblyInfoResult GetAssemblyInfoUsingTempararyDomain(string assemblyPath)
+            public static AssemblyInfoResult GetAssemblyInfoUsingTemporaryDomain(string assemblyPath)
             {
                 var appDomainSetup = new AppDomainSetup { ApplicationBase = GetAssemblyDirectory(typeof(PluginAssemblyReader).Assembly) };
                 var evidence = AppDomain.CurrentDomain.Evidence;
@@ -102,7 +102,7 @@ namespace JaldeMex.SmartTemplate.Installation.Plugin
                 throw new ArgumentNullException(nameof(filename));
             }
 
-            var assemblyInfoResult = TemporaryAssemblyReader.GetAssemblyInfoUsingTempararyDomain(filename);
+            var assemblyInfoResult = TemporaryAssemblyReader.GetAssemblyInfoUsingTemporaryDomain(filename);
             Initialize(assemblyInfoResult);
         }
 
