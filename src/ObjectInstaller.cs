@@ -48,8 +48,7 @@ namespace JaldeMex.SmartTemplate.Installation
             }
             else if (FileType.Parse(sourceFilename) != FileTypes.None)
             {
-                bool cancel;
-                var result = TryInstallObjectOrNull(sourceFilename, this.destinationLocationRootDirectory, out cancel);
+                var result = TryInstallObjectOrNull(sourceFilename, this.destinationLocationRootDirectory, out _);
                 Results = new List<RepositoryFileDescription>() { result };
             }
             else
@@ -187,7 +186,7 @@ namespace JaldeMex.SmartTemplate.Installation
             }
 
             // return result
-            var destinationFilename = Path.Combine(destinationDirectory, Path.GetFileName(identityFilename));
+            var destinationFilename = Path.Combine(destinationDirectory, identityFilename);
 
             if (description is ModuleDescription)
             {

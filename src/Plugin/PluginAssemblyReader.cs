@@ -102,8 +102,7 @@ namespace JaldeMex.SmartTemplate.Installation.Plugin
                 throw new ArgumentNullException(nameof(filename));
             }
 
-            var assemblyInfoResult = TemporaryAssemblyReader.GetAssemblyInfoUsingTemporaryDomain(filename);
-            Initialize(assemblyInfoResult);
+            Initialize(TemporaryAssemblyReader.GetAssemblyInfoUsingTemporaryDomain(filename));
         }
 
         private void Initialize(AssemblyInfoResult assemblyInfoResult)
